@@ -35,7 +35,7 @@ internal class MenuProvider(
         // Both labels fall back to the given default text when no translation exists. The edit
         // policy hides the entry from users lacking CMS edit rights, and the low sort index places
         // it ahead of entries with higher indices.
-        MenuItem menuItem = new UrlMenuItem(
+        yield return new UrlMenuItem(
             _localizationService.GetString("/opalchat/menuitem/label", "Ask Mark"),
             MenuPath,
             "#dalnonix-opalchat")
@@ -46,7 +46,5 @@ internal class MenuProvider(
             Alignment = MenuItemAlignment.Right,
             ToolTip = _localizationService.GetString("/opalchat/menuitem/tooltip", "Ask Mark Anything")
         };
-
-        yield return menuItem;
     }
 }

@@ -55,7 +55,7 @@ internal class ModuleTagHelperComponent(
     /// Evaluated once per instance on first use, stripping the tilde and trailing slash: a root of
     /// "~/cms/" becomes "/cms", a form StartsWithSegments accepts.
     /// </summary>
-    private readonly Lazy<PathString> _rootPath = new(() => (PathString)protectedModuleOptions.RootPath.TrimStart('~').TrimEnd('/'));
+    private readonly Lazy<PathString> _rootPath = new(() => protectedModuleOptions.RootPath.TrimStart('~').TrimEnd('/'));
 
     /// <summary>
     /// Set by Razor to the current view's context before ProcessAsync runs.
