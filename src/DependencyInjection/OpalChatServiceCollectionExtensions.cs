@@ -5,10 +5,8 @@
  * TryAdd calls keep repeated calls from duplicating service registrations, though each call still
  * adds its own options configuration steps.
  */
-using System.ComponentModel.DataAnnotations;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using Microsoft.Extensions.Options;
 using EPiServer.DependencyInjection;
 using Microsoft.AspNetCore.Razor.TagHelpers;
 using Dalnonix.Cms.OpalChat;
