@@ -45,7 +45,7 @@ public static class OpalChatServiceCollectionExtensions
 
         // Registers the Options type for binding configurations in appsettings.json
         services.AddOptions<OpalChatOptions>()
-            .BindConfiguration($"Dalnonix:OpalChat")
+            .BindConfiguration("Dalnonix:OpalChat")
             .ValidateDataAnnotations()
             .ValidateOnStart();
 

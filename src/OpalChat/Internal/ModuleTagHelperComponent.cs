@@ -42,7 +42,7 @@ internal class ModuleTagHelperComponent(
     /// <summary>
     /// Key of the per-request flag. Once present, later calls in the same request return early.
     /// </summary>
-    internal const string OpalChatScriptHttpContextKey = $"OpalChatScriptAdded";
+    internal const string OpalChatScriptHttpContextKey = "OpalChatScriptAdded";
     private readonly IOpalInstanceChecker _opalInstanceChecker = opalInstanceChecker;
     private readonly IPrincipalAccessor _principalAccessor = principalAccessor;
     private readonly CmsPolicyOptions _cmsPolicyOptions = cmsPolicyOptions;
@@ -177,19 +177,19 @@ internal class ModuleTagHelperComponent(
         var setServiceUrlScript = new TagBuilder("script");
         // A classic script without defer runs as soon as it is parsed. The type=module bundle
         // below is deferred, so this script always executes first.
-        setServiceUrlScript.Attributes.Add("src", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, $"ClientResources/setServiceUrl.js"));
+        setServiceUrlScript.Attributes.Add("src", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, "ClientResources/setServiceUrl.js"));
         scripts.AppendHtml(setServiceUrlScript);
 
         // Load in Css
         var cssLink = new TagBuilder("link");
         cssLink.Attributes.Add("rel", "stylesheet");
-        cssLink.Attributes.Add("href", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, $"ClientResources/dist/opalchat-bundle.css"));
+        cssLink.Attributes.Add("href", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, "ClientResources/dist/opalchat-bundle.css"));
         scripts.AppendHtml(cssLink);
 
         // Load in JS
         var jsScript = new TagBuilder("script");
         jsScript.Attributes.Add("type", "module");
-        jsScript.Attributes.Add("src", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, $"ClientResources/dist/opalchat-bundle.js"));
+        jsScript.Attributes.Add("src", _moduleResourceResolver.ResolveClientPath(Constants.ModuleName, "ClientResources/dist/opalchat-bundle.js"));
         scripts.AppendHtml(jsScript);
 
         // Renders once with the default encoder. The HtmlString wrapper keeps the already-encoded
